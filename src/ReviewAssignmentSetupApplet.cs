@@ -250,27 +250,27 @@ namespace Welririx.CDR.CodeEnforcement
 
 				string nodeId			= nodeState.ActionNodeId;
 
-				int slashPos, starPos, iCTypeVal, iRTypeVal;
+				int groupEndPos, starPos, iCTypeVal, iRTypeVal;
 				string assignGroup;
 				Welririx.UI.Web.Controls.CmdSwapView swapCmd;
 
-				// Example: "AGRP*North*12*7" gives slashPos 10 and starPos 13, so case type 7,
+				// Example: "AGRP*North*12*7" gives groupEndPos 10 and starPos 13, so case type 7,
 				// review type 12 and group "North". The parsing takes the first '*' after the
 				// prefix as the end of the group, so a group name must not contain '*'.
 				if ( nodeId != null && nodeId != "" && nodeId.StartsWith("AGRP*") )
 				{ 
-					slashPos = nodeId.Substring(5).IndexOf("*") + 5;
+					groupEndPos = nodeId.Substring(5).IndexOf("*") + 5;
 					starPos =  nodeId.LastIndexOf("*");
 
 					iCTypeVal =  Converter.CastToInt( nodeId.Substring( starPos + 1));
 					SaveStateValue( m_ASSIGN_CASETYPE_KEY, iCTypeVal );
 
 
-					iRTypeVal =  Converter.CastToInt( nodeId.Substring( slashPos + 1, starPos - slashPos - 1));
+					iRTypeVal =  Converter.CastToInt( nodeId.Substring( groupEndPos + 1, starPos - groupEndPos - 1));
 					SaveStateValue( m_ASSIGN_REVIEWTYPE_KEY, iRTypeVal );
 
 
-					assignGroup = nodeId.Substring( 5, slashPos - 5 );
+					assignGroup = nodeId.Substring( 5, groupEndPos - 5 );
 					SaveStateValue( m_ASSIGN_GROUP, assignGroup );
 
 					retVal = LoadAssignmentCollection();
@@ -350,9 +350,9 @@ namespace Welririx.CDR.CodeEnforcement
 				myEnum			= grid.AddedRows.GetEnumerator();
 				myEnum.MoveNext();
 
-				GridState.GridRow o	= (GridState.GridRow)myEnum.Current;			
+				GridState.GridRow row	= (GridState.GridRow)myEnum.Current;			
 
-				string assignArea = o.Cells[ "gcAssignmentArea" ].Value.ToString();
+				string assignArea = row.Cells[ "gcAssignmentArea" ].Value.ToString();
 
                 ICaseReviewAssignment aRvw = (ICaseReviewAssignment)NewComponent( "Welririx.CDR.CodeEnforcement.CaseReviewAssignment", CurrentUser );
 
@@ -401,16 +401,16 @@ namespace Welririx.CDR.CodeEnforcement
 				myEnum	= grid.UpdatedRows.GetEnumerator();
 				myEnum.MoveNext();
 
-				GridState.GridRow o	= (GridState.GridRow)myEnum.Current;			
+				GridState.GridRow row	= (GridState.GridRow)myEnum.Current;			
 
-				string assignArea		= o.Cells[ "gcAssignmentArea" ].Value.ToString();
+				string assignArea		= row.Cells[ "gcAssignmentArea" ].Value.ToString();
 
                 ICaseReviewAssignment aRvw = (ICaseReviewAssignment)NewComponent( "Welririx.CDR.CodeEnforcement.CaseReviewAssignment", CurrentUser );
 
 				if ( aRvw != null  )
 				{ 					
 					int iRType				= (int)GetStateValue( m_ASSIGN_REVIEWTYPE_KEY );
-					int iAssignKey			= int.Parse( o.Cells[ "gcAssignmentKey" ].Value.ToString() );
+					int iAssignKey			= int.Parse( row.Cells[ "gcAssignmentKey" ].Value.ToString() );
 					string assignGroup		= (string)GetStateValue( m_ASSIGN_GROUP );
 
 					retVal = aRvw.CheckAssignmentArea( iRType, iAssignKey, assignGroup, assignArea, ref bIsDup );
@@ -694,7 +694,7 @@ namespace Welririx.CDR.CodeEnforcement
 
 		/// <summary>
 		/// Triggered from a "REVW_&lt;review type&gt;_&lt;case type&gt;" node. Example: "REVW_12_7"
-		/// gives gridMenuSlash 7, so review type 12 and case type 7. If assignments already exist
+		/// gives reviewTypeEndPos 7, so review type 12 and case type 7. If assignments already exist
 		/// for the review type, the user is first asked to replace, add to or cancel them.
 		/// Otherwise the fetch starts directly with the ALL type.
 		/// </summary>
@@ -710,10 +710,10 @@ namespace Welririx.CDR.CodeEnforcement
 				int rTypeValue = 0;
 
 				string nodeActId		= nodeState.ActionNodeId;
-				int gridMenuSlash		=  nodeActId.Substring(5).IndexOf("_") + 5;
+				int reviewTypeEndPos	=  nodeActId.Substring(5).IndexOf("_") + 5;
 				int nodeActLastIndx	=  nodeActId.LastIndexOf("_");			
 				cTypeValue				=  Converter.CastToInt( nodeActId.Substring( nodeActLastIndx + 1));
-				rTypeValue				=  Converter.CastToInt( nodeActId.Substring( 5, gridMenuSlash - 5));
+				rTypeValue				=  Converter.CastToInt( nodeActId.Substring( 5, reviewTypeEndPos - 5));
 				
 
 				// Only the review type is set as a filter here, so the count covers every group
@@ -825,12 +825,12 @@ namespace Welririx.CDR.CodeEnforcement
 				int rTypeValue = 0;
 
 				string nodeActId		= nodeState.ActionNodeId;
-				int gridMenuSlash		=  nodeActId.Substring(5).IndexOf("*") + 5;
+				int groupEndPos		=  nodeActId.Substring(5).IndexOf("*") + 5;
 				int nodeActLastIndx		=  nodeActId.LastIndexOf("*");
 				string assignGroup	= "";
 				cTypeValue				=  Converter.CastToInt( nodeActId.Substring( nodeActLastIndx + 1));
-				rTypeValue				=  Converter.CastToInt( nodeActId.Substring( gridMenuSlash + 1, nodeActLastIndx - gridMenuSlash - 1));
-				assignGroup				= nodeActId.Substring( 5, gridMenuSlash - 5 );
+				rTypeValue				=  Converter.CastToInt( nodeActId.Substring( groupEndPos + 1, nodeActLastIndx - groupEndPos - 1));
+				assignGroup				= nodeActId.Substring( 5, groupEndPos - 5 );
 
 
 				group.AssignmentGroup = assignGroup;
@@ -1123,12 +1123,12 @@ namespace Welririx.CDR.CodeEnforcement
 								( exDate.CompareTo( defaultDate ) == 0 || exDate.CompareTo( nowDate ) > 0 ) )
 							{ 
 								string curValue				= assignGroup.AssignmentGroup;						
-								int dbPos					= sReviewTypeNodeId.IndexOf("_");
-								int rLpos					= sReviewTypeNodeId.LastIndexOf("_");			
-								// For "REVW_12_7", dbPos is 4 (the prefix's own '_') and rLpos is
-								// 7, so the length is 2 and rType is "12".
-								string rType				= sReviewTypeNodeId.Substring( 5, rLpos - dbPos - 1);
-								string cType				= sReviewTypeNodeId.Substring( rLpos + 1 );
+								int prefixEndPos				= sReviewTypeNodeId.IndexOf("_");
+								int lastUnderscorePos			= sReviewTypeNodeId.LastIndexOf("_");			
+								// For "REVW_12_7", prefixEndPos is 4 (the prefix's own '_') and
+								// lastUnderscorePos is 7, so the length is 2 and rType is "12".
+								string rType				= sReviewTypeNodeId.Substring( 5, lastUnderscorePos - prefixEndPos - 1);
+								string cType				= sReviewTypeNodeId.Substring( lastUnderscorePos + 1 );
 								string newNodeVal			= "AGRP*" + curValue + "*" + rType + "*" + cType;
 								TreeNodeWeb newNode			= new TreeNodeWeb( newNodeVal,  curValue );
 								newNode.IconUrl				= m_AssignmentGroupImageFile;
@@ -1169,15 +1169,15 @@ namespace Welririx.CDR.CodeEnforcement
 		private string GetControlName( string sName)
 		{ 
 			string retVal = "";
-			string tempVal = "";
+			string testName = "";
 
 			IDictionaryEnumerator idEnum = VContext.ControlValues.GetEnumerator();
 			if (idEnum != null)
 			{
 				while (idEnum.MoveNext())
 				{ 
-					tempVal = idEnum.Key.ToString();
-					if ( tempVal.EndsWith( sName ) )
+					testName = idEnum.Key.ToString();
+					if ( testName.EndsWith( sName ) )
 					{ 
 						retVal = idEnum.Key.ToString();
 						break;
