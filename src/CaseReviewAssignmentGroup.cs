@@ -49,8 +49,8 @@ namespace Welririx.CDR.CodeEnforcement
 		{
 			AssignmentGroupKey	= reader.GetInt32( 0 );
 			AssignmentGroup		= reader.GetString( 1 );
-			EffectiveDate		= reader.IsDBNull( 2 ) ? new DateTime( 1, 1, 1 ) : reader.GetDateTime( 2 );
-			ExpireDate			= reader.IsDBNull( 3 ) ? new DateTime( 1, 1, 1 ) : reader.GetDateTime( 3 );
+			EffectiveDate		= reader.IsDBNull( 2 ) ? DateTime.MinValue : reader.GetDateTime( 2 );
+			ExpireDate			= reader.IsDBNull( 3 ) ? DateTime.MinValue : reader.GetDateTime( 3 );
 			return this;
 		}
 	}

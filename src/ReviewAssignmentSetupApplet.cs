@@ -745,11 +745,7 @@ namespace Welririx.CDR.CodeEnforcement
 
 		public Result GetAssignedReviewersClosed( params object[] val )
 		{ 
-			Result retVal = Result.Success;
-
-			retVal = DisplayNodeGrid();
-
-			return retVal;
+			return DisplayNodeGrid();
 		}
 
 		/// <summary>
@@ -1023,8 +1019,7 @@ namespace Welririx.CDR.CodeEnforcement
 
 			try
 			{ 
-				string tKey = sNodeId.Substring( 5, sNodeId.Length - 5 );
-				int key		= Converter.CastToInt( tKey );
+				int key		= Converter.CastToInt( sNodeId.Substring( 5, sNodeId.Length - 5 ) );
 
                 ICaseType aType = (ICaseType)NewComponent( "Welririx.CDR.CodeEnforcement.CaseType", CurrentUser );
 				if ( aType != null )
@@ -1073,9 +1068,7 @@ namespace Welririx.CDR.CodeEnforcement
 							if ( CurrentUser.HasAccess( m_REVIEW_ASSIGNMENT_SETUP_ACCESS ) &&
 								CurrentUser.HasAccess( m_GET_ASSIGNED_REVIEWERS_ACCESS ) ) 
 							{
-								MenuCommand mCom = null;
-								mCom	= new MenuCommand( "Get Assignments", "OnReviewTypeGetAssignments" );
-								newNode.ContextMenu.Add( mCom );
+								newNode.ContextMenu.Add( new MenuCommand( "Get Assignments", "OnReviewTypeGetAssignments" ) );
 							}		
 							
 							newNode.IconUrl			= m_ReviewImageFile;
@@ -1110,13 +1103,13 @@ namespace Welririx.CDR.CodeEnforcement
 					retVal = colReviewAssignGroup.Load();
 					if ( retVal.IsSuccess && !retVal.IsNoDataFound )
 					{
-						DateTime defaultDate		= new DateTime( 1,1,1);
+						DateTime defaultDate		= DateTime.MinValue;
 						DateTime nowDate			= DateTime.Now;
 						foreach( ICaseReviewAssignmentGroup assignGroup in colReviewAssignGroup )
 						{ 
 							DateTime efDate				= assignGroup.EffectiveDate;
 							DateTime exDate				= assignGroup.ExpireDate;
-							// A date equal to DateTime(1,1,1) counts as unset. A group is shown
+							// A date equal to DateTime.MinValue counts as unset. A group is shown
 							// when its effective date is unset or not after now, and its expire
 							// date is unset or after now.
 							if ( ( efDate.CompareTo( defaultDate ) == 0 || efDate.CompareTo( nowDate ) <= 0 ) &&
@@ -1136,9 +1129,7 @@ namespace Welririx.CDR.CodeEnforcement
 								if ( CurrentUser.HasAccess( m_REVIEW_ASSIGNMENT_SETUP_ACCESS ) &&
 									CurrentUser.HasAccess( m_GET_ASSIGNED_REVIEWERS_ACCESS ) ) 
 								{
-									MenuCommand mCom = null;
-									mCom	= new MenuCommand( "Get Assignments", "OnGetAssignments" );
-									newNode.ContextMenu.Add( mCom );
+									newNode.ContextMenu.Add( new MenuCommand( "Get Assignments", "OnGetAssignments" ) );
 								}
 
 								Page.AddCommand( new Welririx.UI.Web.Controls.CmdAddTreeNode( m_CASETYPE_TREE_ID, sReviewTypeNodeId, newNode, true ) );
@@ -1179,7 +1170,7 @@ namespace Welririx.CDR.CodeEnforcement
 					testName = idEnum.Key.ToString();
 					if ( testName.EndsWith( sName ) )
 					{ 
-						retVal = idEnum.Key.ToString();
+						retVal = testName;
 						break;
 					}
 				}
