@@ -24,7 +24,7 @@ namespace Welririx.CDR.CodeEnforcement
 	}
 
 	/// <summary>
-	/// An assignment group, loaded by its name. An unset date reads as DateTime(1,1,1).
+	/// An assignment group, loaded by its name. An unset date reads as DateTime.MinValue.
 	/// </summary>
 	public class CaseReviewAssignmentGroup : ServerComponent, ICaseReviewAssignmentGroup
 	{
